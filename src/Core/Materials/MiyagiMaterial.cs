@@ -108,12 +108,26 @@ namespace Miyagi.Core.Materials
 			return Environment.TickCount;
 		}
 
+		/// <summary>
+		/// Unloads the textures of this material, the mask included.
+		/// </summary>
 		public void Unload()
 		{
+			foreach (var texture in textures)
+				texture.Unload();
+			if (HasMask)
+				maskTexture.Unload();
 		}
 
+		/// <summary>
+		/// Loads the textures of this material, the mask included.
+		/// </summary>
 		public void Load()
 		{
+			foreach (var texture in textures)
+				texture.Load();
+			if (HasMask)
+				maskTexture.Load();
 		}
 
 		public void RecreateMaterial()
@@ -263,10 +277,9 @@ namespace Miyagi.Core.Materials
 					// controller.
 					if ((flags & FLAG_USE_COLOR) > 0)
 						return;
-					// Opacity is written into the red, green and blue channels with alpha fixed at
-					// 1, while the getter reads w. Read back without a Color set, it therefore
-					// returns 1.
-					Vector4 colour = new Vector4(value, value, value, 1f);
+					// Opacity is the colour's alpha.
+					Vector4 colour = material.colour;
+					colour.w = value;
 					material.colour = colour;
 				}
 			}
@@ -512,6 +525,7 @@ namespace Miyagi.Core.Materials
 				amc.SetControlledMaterial(material);
 				amc.RepeatType = RepeatType;
 				amc.IsFinished = IsFinished;
+				amc.Fps = Fps;
 				return amc;
 			}
 

@@ -118,10 +118,30 @@ namespace Miyagi.Core.Materials
         private bool SampleTransparencyMap(Vector2 position)
         {
             // Pixels are numbered row by row, and each uint holds 32 pixels, one bit each.
-            int pixelNumber = (int)((position.y * size.Y + position.x) * size.X);
+            int pixelNumber = (int)(position.y * Size.Y) * Size.X + (int)(position.x * Size.X);
             uint element = transparency[pixelNumber / (sizeof(uint) * 8)];
             uint singlePixel = 1u << (32 - pixelNumber % 32);
             return (element & singlePixel) != 0;
+        }
+
+        /// <summary>
+        /// Loads the texture through the engine and reads the pixel at the position; a texture
+        /// that does not load has nothing to hit.
+        /// </summary>
+        private bool SampleOgreTexture(Vector2 position)
+        {
+            using (var ogreTexture = TextureManager.Singleton.Load(Name, GuiManager.Singleton.ResourceGroupName,
+                TextureType.TEX_TYPE_2D, int.MaxValue))
+            {
+                if (ogreTexture == null)
+                {
+                    return true;
+                }
+
+                int x = Math.Min((int)(position.x * ogreTexture.Width), (int)ogreTexture.Width - 1);
+                int y = Math.Min((int)(position.y * ogreTexture.Height), (int)ogreTexture.Height - 1);
+                return ogreTexture.GetColourAt(x, y).a == 0;
+            }
         }
 
         public bool Load()

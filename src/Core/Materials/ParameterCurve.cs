@@ -1,8 +1,6 @@
 using System;
-using Miyagi.Misc;
 using Mogre;
-using Seltalia.MogreUtil.Deployment;
-using Seltalia.Util.Data;
+using Realmforge.Util.Data;
 
 namespace Miyagi.Core.Materials
 {

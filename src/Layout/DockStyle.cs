@@ -1,0 +1,12 @@
+namespace Miyagi.Layout
+{
+    public enum DockStyle
+    {
+        None,
+        Top,
+        Bottom,
+        Left,
+        Right,
+        Fill
+    }
+}

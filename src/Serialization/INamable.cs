@@ -1,0 +1,7 @@
+namespace Miyagi.Serialization
+{
+    public interface INamable
+    {
+        string Name { get; }
+    }
+}

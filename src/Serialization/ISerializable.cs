@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace Miyagi.Serialization
+{
+    public interface ISerializable
+    {
+        void Serialize(XmlTextWriter xtw);
+    }
+}
