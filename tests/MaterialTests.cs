@@ -236,7 +236,7 @@ namespace Miyagi.Tests
             Engine.Start();
             var vp = new GpuProgram("vp", "uTint");
             var fp = new GpuProgram("fp", "uColourTransform", "uTint");
-            Pass basePass = MaterialManager.Singleton.GetByName("Dungeons/Mat/Gui/Coloured") is MaterialPtr ptr ? ptr.Target.GetTechnique(0).GetPass(0) : null;
+            Pass basePass = ((MaterialPtr)MaterialManager.Singleton.GetByName("Dungeons/Mat/Gui/Coloured")).Target.GetTechnique(0).GetPass(0);
             basePass.VertexProgram = vp;
             basePass.FragmentProgram = fp;
             var material = new MiyagiMaterial(Texture("a.png"));
