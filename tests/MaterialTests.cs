@@ -163,6 +163,7 @@ namespace Miyagi.Tests
             var source = new MiyagiMaterial(Texture("a.png"), Texture("b.png"));
             source.GetMaterialController<SimpleMaterialController>().Opacity = 0.5f;
             source.AddMaterialController(new AnimatedMaterialController { Fps = 10f });
+            source.SetMaskTexture(Texture("m.png"));
             source.SetParameter("uTint", new Vector4(1f, 2f, 3f, 4f));
             source.AttachCurve(new ParameterCurve("glow", source, "uGlow", new[] { 0 }, new Curve("ramp", 0f, 1f), 1f, 0f, 1f));
             var extra = new MiyagiMaterial(Texture("a.png"));
@@ -176,6 +177,7 @@ namespace Miyagi.Tests
             Assert.Equal(new Vector4(5f, 5f, 5f, 5f), copy.GetParameter("uExtra", Vector4.ZERO));
             Assert.NotNull(copy.FindCurve("glow"));
             Assert.Same(source.FrameTexture, copy.FrameTexture);
+            Assert.Same(source.MaskTexture, copy.MaskTexture);
             Assert.False(copy.IsCompatible(source));
             Assert.True(source.Copy(null).IsCompatible(source));
             source.SetParameter("uMatrix", Matrix4.IDENTITY);
@@ -220,14 +222,17 @@ namespace Miyagi.Tests
         public void TransparencyMapIsReadRowByRowBeforeTheSizeIsKnown()
         {
             Engine.Start();
-            // Pixel 20 of the 8x8 map, row 2 and column 4, is the only transparent one.
+            // Pixel 20 of the 8x8 map, row 2 and column 4, and the last pixel 63 are transparent;
+            // the first pixel of each uint is its highest bit.
             var map = new byte[8];
-            BitConverter.GetBytes(1u << 12).CopyTo(map, 0);
+            BitConverter.GetBytes(1u << 11).CopyTo(map, 0);
+            BitConverter.GetBytes(1u).CopyTo(map, 4);
             File.WriteAllBytes(Path.Combine(Engine.Folder, "guiAtlas_t.alphamap"), map);
             MiyagiSourceTexture atlas = GuiManager.Singleton.TextureSource.GetSourceTexture("guiAtlas_t.png");
 
             Assert.True(atlas.IsTransparent(new Vector2(0.6f, 0.3f)));
             Assert.False(atlas.IsTransparent(new Vector2(0.1f, 0.1f)));
+            Assert.True(atlas.IsTransparent(new Vector2(1f, 1f)));
         }
 
         [Fact]

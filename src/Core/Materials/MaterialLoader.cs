@@ -177,7 +177,13 @@ namespace Miyagi.Core.Materials
                 }
 
                 // Aliases are applied only when the clone is first created. A reused clone already
-                // has the textures its name encodes.
+                // has the textures its name encodes, the fallback included.
+                if (material.FrameTexture == null)
+                {
+                    var fallbackVars = new AliasTextureNamePairList();
+                    fallbackVars["DecalTexture"] = texture.SourceTexture.Name;
+                    cloneMat.ApplyTextureAliases(fallbackVars);
+                }
                 InitMaterialTextures(cloneMat, material);
             }
 

@@ -616,6 +616,7 @@ namespace Miyagi.Core.Materials
 			// SimpleMaterialController. The controllers come from the cloning loop below.
 			MiyagiMaterial copy = new MiyagiMaterial();
 			copy.textures.AddRange(textures);
+			copy.maskTexture = maskTexture;
 			copy.parametersV4 = new Dictionary<string, Vector4>(parametersV4);
 			copy.parametersM4x4 = new Dictionary<string, Matrix4>(parametersM4x4);
 			if (additionalParameterSource != null)

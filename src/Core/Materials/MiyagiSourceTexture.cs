@@ -117,10 +117,11 @@ namespace Miyagi.Core.Materials
 
         private bool SampleTransparencyMap(Vector2 position)
         {
-            // Pixels are numbered row by row, and each uint holds 32 pixels, one bit each.
-            int pixelNumber = (int)(position.y * Size.Y) * Size.X + (int)(position.x * Size.X);
+            // Pixels are numbered row by row, and each uint holds 32 pixels, one bit each, the
+            // first pixel in the highest bit. A coordinate of 1 reads the last row or column.
+            int pixelNumber = Math.Min((int)(position.y * Size.Y), Size.Y - 1) * Size.X + Math.Min((int)(position.x * Size.X), Size.X - 1);
             uint element = transparency[pixelNumber / (sizeof(uint) * 8)];
-            uint singlePixel = 1u << (32 - pixelNumber % 32);
+            uint singlePixel = 1u << (31 - pixelNumber % 32);
             return (element & singlePixel) != 0;
         }
 
