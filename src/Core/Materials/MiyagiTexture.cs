@@ -1,9 +1,8 @@
 #region Using directives
 
+using Mogre;
 
 #endregion
-
-using Mogre;
 
 namespace Miyagi.Core.Materials
 {
