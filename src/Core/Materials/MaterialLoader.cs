@@ -124,7 +124,7 @@ namespace Miyagi.Core.Materials
             MiyagiMaterial.SimpleMaterialController simpleController = material.GetMaterialController<MiyagiMaterial.SimpleMaterialController>();
 
             // Find our base material to work from. We select the one that provides all our 
-            // requirements and has the minimum amoutn of additional capabilities
+            // requirements and has the minimum amount of additional capabilities
             foreach (BaseMaterialData data in baseMaterials)
             {
                 // A base qualifies only if it provides every required flag.
@@ -163,17 +163,17 @@ namespace Miyagi.Core.Materials
             {
                 cloneMat = CloneMaterial(baseMaterial, materialName);
 
-                Pass maPass = ExtractRenderPass(cloneMat);
+                Pass pass = ExtractRenderPass(cloneMat);
 
                 // Additive blending is set with source-alpha and one factors, so the added colour
                 // is weighted by alpha.
                 if (blendType == SceneBlendType.SBT_ADD)
                 {
-                    maPass.SetSceneBlending(SceneBlendFactor.SBF_SOURCE_ALPHA, SceneBlendFactor.SBF_ONE);
+                    pass.SetSceneBlending(SceneBlendFactor.SBF_SOURCE_ALPHA, SceneBlendFactor.SBF_ONE);
                 }
                 else
                 {
-                    maPass.SetSceneBlending(blendType);
+                    pass.SetSceneBlending(blendType);
                 }
 
                 // Aliases are applied only when the clone is first created. A reused clone already
