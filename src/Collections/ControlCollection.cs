@@ -58,11 +58,11 @@ namespace Miyagi.Collections
                     gui.RemoveControls(item);
                 }
 
-                var o = Owner as BaseControl;
-                if (o != null)
+                var ownerControl = Owner as BaseControl;
+                if (ownerControl != null)
                 {
                     item.Parent = null;
-                    o.PerformLayout(item, "Removed");
+                    ownerControl.PerformLayout(item, "Removed");
                 }
             }
 
@@ -89,12 +89,12 @@ namespace Miyagi.Collections
         /// </summary>
         private void SetupChild(BaseControl item)
         {
-            var o = Owner as BaseControl;
-            if (o != null)
+            var ownerControl = Owner as BaseControl;
+            if (ownerControl != null)
             {
-                item.Parent = o;
+                item.Parent = ownerControl;
                 item.RecalculateDistances = true;
-                o.PerformLayout(item, "Added");
+                ownerControl.PerformLayout(item, "Added");
             }
 
             var gui = GetGui();

@@ -113,10 +113,10 @@ namespace Miyagi.Events
             xtw.WriteElementString("FilePath", FilePath);
 
             xtw.WriteStartElement("ReferencedAssemblies");
-            foreach (String ass in ReferencedAssemblies)
+            foreach (String assemblyName in ReferencedAssemblies)
             {
                 xtw.WriteStartElement("ReferencedAssembly");
-                xtw.WriteAttributeString("Name", ass);
+                xtw.WriteAttributeString("Name", assemblyName);
                 xtw.WriteEndElement();
             }
             xtw.WriteEndElement();

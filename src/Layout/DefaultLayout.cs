@@ -98,22 +98,22 @@ namespace Miyagi.Layout
                 if (control.AutoSize)
                 {
                     AnchorStyles anchor = control.Anchor;
-                    Size space = control.GetPreferredSize(control.Size);
+                    Size preferredSize = control.GetPreferredSize(control.Size);
 
 
                     // The right edge moves with the new width unless the control is anchored only
                     // right. DistRight grows by the shrink, so width 100 to preferred 80 adds 20.
                     if ((anchor & (AnchorStyles.Left)) != 0 || (anchor & (AnchorStyles.Right)) == 0)
                     {
-                        control.DistRight += control.Width - space.Width;
+                        control.DistRight += control.Width - preferredSize.Width;
                     }
 
                     if ((anchor & (AnchorStyles.Top)) != 0 || (anchor & (AnchorStyles.Bottom)) == 0)
                     {
-                        control.DistBottom += control.Height - space.Height;
+                        control.DistBottom += control.Height - preferredSize.Height;
                     }
 
-                    control.SetBounds(control.Left, control.Top, space.Width, space.Height);
+                    control.SetBounds(control.Left, control.Top, preferredSize.Width, preferredSize.Height);
                 }
             }
         }

@@ -315,23 +315,23 @@ namespace Miyagi.Core.Materials
 
 			public void SetOpacityAnimation(Curve curve, float length, float pause, float strength)
 			{
-				int[] arr = {3};
+				int[] alphaComponent = {3};
 
-				ParameterCurve oc = material.FindCurve(ANIMATION_OPACITY);
+				ParameterCurve opacityCurve = material.FindCurve(ANIMATION_OPACITY);
 				// A different curve replaces the stored one. The same curve only gets new options,
 				// keeping its existing state.
-				if ((oc != null) && (oc.Curve.Name != curve.Name))
+				if ((opacityCurve != null) && (opacityCurve.Curve.Name != curve.Name))
 				{
 					material.RemoveCurve(ANIMATION_OPACITY);
-					oc = null;
+					opacityCurve = null;
 				}
-				if (oc == null)
+				if (opacityCurve == null)
 				{
-					oc = material.AttachCurve(new ColourCurve(ANIMATION_OPACITY, material, arr, curve, length, pause, strength));
+					opacityCurve = material.AttachCurve(new ColourCurve(ANIMATION_OPACITY, material, alphaComponent, curve, length, pause, strength));
 				}
 				else
 				{
-					oc.UpdateOptions(length, pause, strength);
+					opacityCurve.UpdateOptions(length, pause, strength);
 				}
 			}
 
@@ -550,8 +550,8 @@ namespace Miyagi.Core.Materials
 					return;
 				}
 
-				float textCount = material.textures.Count;
-				float length = textCount*oneoverFps; //v = 1/t
+				float textureCount = material.textures.Count;
+				float length = textureCount*oneoverFps; //v = 1/t
 
 				int diff = millisecondsAbsolute - startTimeMilliseconds.Value;
 
@@ -565,7 +565,7 @@ namespace Miyagi.Core.Materials
 				// Elapsed seconds are wrapped into one cycle and scaled to a frame index. For
 				// example, 10 textures at 25 fps give a length of 0.4 s. At diff 1300 ms, 1.3 %
 				// 0.4 = 0.1, and 0.1 / 0.4 * 10 = 2.5, which selects frame 2.
-				int textId = (int) ((diff*0.001f%length)/length*textCount);
+				int textureIndex = (int) ((diff*0.001f%length)/length*textureCount);
 
 				// Once one full cycle has elapsed, Finished is raised on every call while looping,
 				// because the start time is never reset. In the other modes it is raised once more
@@ -578,7 +578,7 @@ namespace Miyagi.Core.Materials
 						IsFinished = true;
 				}
 
-				material.SetFrameTexture(material.textures[textId]);
+				material.SetFrameTexture(material.textures[textureIndex]);
 			}
 
 			public event Action Finished;
@@ -596,8 +596,8 @@ namespace Miyagi.Core.Materials
 
 			public int GetLength()
 			{
-				float textCount = material.textures.Count;
-				float length = textCount*oneoverFps; //v = 1/t
+				float textureCount = material.textures.Count;
+				float length = textureCount*oneoverFps; //v = 1/t
 
 				// This is in milliseconds. For example, 10 textures at 25 fps give 400.
 				return (int) (length*1000);
@@ -689,9 +689,9 @@ namespace Miyagi.Core.Materials
 
 		public Vector4 GetParameter(string name, Vector4 defaultValue)
 		{
-			Vector4 curve;
-			if (parametersV4.TryGetValue(name, out curve))
-				return curve;
+			Vector4 value;
+			if (parametersV4.TryGetValue(name, out value))
+				return value;
 			return defaultValue;
 		}
 
